@@ -119,8 +119,8 @@ namespace DALTEREL
         /// <summary>
         /// Writes the whole command and, when a reply is wanted, polls every 20 ms until the end
         /// byte, a NAK or the timeout. With i_bEndByte 0 a reply ends once more than five bytes
-        /// have arrived. mResultCode is never reset to success here, so an earlier failure stays in
-        /// place and suppresses storing later replies.
+        /// have arrived. mResultCode starts at success for each command sent, so it tells only this
+        /// command's outcome.
         /// </summary>
         private void ExecuteLDCommand(ref byte[] i_bCmd, bool i_blnWaitReply, byte i_bEndByte)
         {
@@ -136,6 +136,7 @@ namespace DALTEREL
 
             if (mPortOpen)
             {
+                mResultCode = ERR.JALREFEN_SUCCESS;
                 mSP.Write(i_bCmd, 0, i_bCmd.GetUpperBound(0) + 1);
                 if (i_blnWaitReply)
                 {
@@ -307,12 +308,11 @@ namespace DALTEREL
             if (mResultCode == ERR.JALREFEN_SUCCESS)
             {
                 // Reply length minus the two framing bytes; for a 10-byte reply this gives 8 text
-                // bytes. The copies below leave one extra zero byte at the end of mDataByte and
-                // Data.
+                // bytes.
                 iRcdCountWK = mDataByte.GetUpperBound(0) + 1 - 2;
-                bWkData = new byte[iRcdCountWK + 1];
+                bWkData = new byte[iRcdCountWK];
                 Array.Copy(mDataByte, 1, bWkData, 0, iRcdCountWK);
-                mDataByte = new byte[iRcdCountWK + 1];
+                mDataByte = new byte[iRcdCountWK];
                 Array.Copy(bWkData, mDataByte, iRcdCountWK);
                 mDataString = new string(Encoding.ASCII.GetChars(mDataByte));
             }

@@ -200,13 +200,16 @@ namespace DALTEREL.Tests
         }
 
         [Fact]
-        public void RefusedDigitParameterGivesNak()
+        public void RefusedDigitParameterGivesNakAndTheNextCommandItsOwnOutcome()
         {
             using (var standIn = new StandIn())
             {
                 standIn.Display.SetCursorPosition_A(20);
                 Assert.Equal(-4L, standIn.Display.ResultCode);
                 Assert.Equal("ERR_NAK", standIn.Display.ResultMessage);
+                standIn.Display.GetFirmwareVersion_A();
+                Assert.Equal("SUCCESS", standIn.Display.ResultMessage);
+                Assert.Equal("LD-STUB 1.00", standIn.Display.Data);
             }
         }
 
