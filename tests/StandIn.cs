@@ -45,7 +45,8 @@ namespace DALTEREL.Tests
         public void Dispose()
         {
             Display.PortOpen = false;
-            if (!mProcess.HasExited)
+            // The stand-in ends by itself once the port is closed; a silent port is ended here.
+            if (!mProcess.WaitForExit(2000))
                 mProcess.Kill();
         }
     }
