@@ -6,7 +6,8 @@ of the other end as its first line. It prints one line per command received, its
 parameter values in the order received (digit parameters as numbers), and answers as the display
 does: a version text to 'V', STX + the text shown + ETB to 'T', ACK to the other commands that
 await a reply, NAK where a digit parameter is not '0'..'9'. It keeps the text shown and the saved
-layers; everything else is only printed. It ends when the port, once open, is closed.
+layers; everything else is only printed. It ends when the port, once open, stays closed for
+0.2 s (a reopen closes it for less).
 Open the port with ptyioctl.c's library preloaded (LD_PRELOAD)."""
 import os
 import select
@@ -60,27 +61,34 @@ def say(*words):
     print(*words, flush=True)
 
 
+def shown_text(text):
+    """Prints the text received since the last command, if any; returns it emptied."""
+    if text:
+        say("Text", text.decode("latin-1"))
+    return b""
+
+
 def main():
     master, slave = os.openpty()
     tty.setraw(slave)
     say(os.ttyname(slave))
     os.close(slave)
-    buf, text, shown, layers, opened = b"", b"", b"", {}, False
+    buf, text, shown, layers, opened, closed = b"", b"", b"", {}, False, None
     while True:
         if not select.select([master], [], [], 0.05)[0]:
-            opened = True  # a quiet line, not a hung-up one: the port is open
-            if text:  # text is printed once the line has been quiet for a moment
-                say("Text", text.decode("latin-1"))
-                text = b""
+            opened, closed = True, None  # a quiet line, not a hung-up one: the port is open
+            text = shown_text(text)  # text is printed once the line has been quiet for a moment
             continue
         try:
             data = os.read(master, 4096)
         except OSError:  # no one has the port open
-            if opened:
+            closed = closed or time.time()
+            if opened and time.time() - closed > 0.2:
+                shown_text(text)
                 break
             time.sleep(0.05)
             continue
-        opened = True
+        opened, closed = True, None
         buf += data
         while buf:
             command = parse(buf)
@@ -92,9 +100,7 @@ def main():
                 text += params
                 shown += params
                 continue
-            if text:
-                say("Text", text.decode("latin-1"))
-                text = b""
+            text = shown_text(text)
             values = [p - 0x30 if k == "d" else p for k, p in zip(kinds, params)]
             say(name, *values)
             if name in ("ClearScreen_B", "ClearDisplay_A", "Initialize_B"):
