@@ -81,12 +81,15 @@ namespace DALTEREL
         public bool PortOpen
         {
             get => mPortOpen;
-            // Setting true reopens through OpenCOMM and sets ResultCode; setting false closes
-            // without touching ResultCode.
+            // Setting true closes the port if open and reopens it through OpenCOMM, which sets
+            // ResultCode; setting false closes without touching ResultCode.
             set
             {
                 if (value)
+                {
+                    mSP.Close();
                     OpenCOMM();
+                }
                 else
                 {
                     mSP.Close();

@@ -22,6 +22,10 @@ namespace DALTEREL.Tests
             {
                 Assert.True(standIn.Display.PortOpen);
                 Assert.Equal("SUCCESS", standIn.Display.ResultMessage);
+                standIn.Display.PortOpen = true;
+                Assert.Equal("SUCCESS", standIn.Display.ResultMessage);
+                standIn.Display.GetFirmwareVersion_A();
+                Assert.Equal("LD-STUB 1.00", standIn.Display.Data);
                 standIn.Display.PortOpen = false;
                 Assert.False(standIn.Display.PortOpen);
                 standIn.Display.SelfTest_B();
