@@ -219,13 +219,11 @@ namespace DALTEREL
         public void GetFirmwareVersion_A()
         {
             byte[] bRcdData;
-            byte[] tmpBinary0;
-            tmpBinary0 = new byte[4];
-            tmpBinary0[0] = (byte)EOT;
-            tmpBinary0[1] = (byte)SOH;
-            tmpBinary0[2] = 0x56;
-            tmpBinary0[3] = (byte)ETB;
-            bRcdData = tmpBinary0;
+            bRcdData = new byte[4];
+            bRcdData[0] = (byte)EOT;
+            bRcdData[1] = (byte)SOH;
+            bRcdData[2] = 0x56;
+            bRcdData[3] = (byte)ETB;
             ExecuteLDCommand(ref bRcdData, true, 0);
         }
 
@@ -265,32 +263,28 @@ namespace DALTEREL
         public void SetInternationalCodeTable_A(int i_iCodeTable)
         {
             byte[] bRcdData;
-            byte[] tmpBinary3;
-            tmpBinary3 = new byte[5];
-            tmpBinary3[0] = (byte)EOT;
-            tmpBinary3[1] = (byte)SOH;
+            bRcdData = new byte[5];
+            bRcdData[0] = (byte)EOT;
+            bRcdData[1] = (byte)SOH;
 
-            tmpBinary3[2] = 0x49;
+            bRcdData[2] = 0x49;
             // Parameters become ASCII digits: 0x30 plus the value, so 3 is sent as '3' (0x33).
             // Values that push the sum past 255 or below 0 make Convert.ToByte throw.
-            tmpBinary3[3] = Convert.ToByte(i_iCodeTable + (byte)0x30);
-            tmpBinary3[4] = (byte)ETB;
-            bRcdData = tmpBinary3;
+            bRcdData[3] = Convert.ToByte(i_iCodeTable + (byte)0x30);
+            bRcdData[4] = (byte)ETB;
             ExecuteLDCommand(ref bRcdData, true, (byte)ACK);
         }
 
         public void SaveCurrentViewMessageToLayer_A(int i_iLayer)
         {
             byte[] bRcdData;
-            byte[] tmpBinary4;
-            tmpBinary4 = new byte[5];
-            tmpBinary4[0] = (byte)EOT;
-            tmpBinary4[1] = (byte)SOH;
+            bRcdData = new byte[5];
+            bRcdData[0] = (byte)EOT;
+            bRcdData[1] = (byte)SOH;
 
-            tmpBinary4[2] = 0x53;
-            tmpBinary4[3] = Convert.ToByte(i_iLayer + (byte)0x30);
-            tmpBinary4[4] = (byte)ETB;
-            bRcdData = tmpBinary4;
+            bRcdData[2] = 0x53;
+            bRcdData[3] = Convert.ToByte(i_iLayer + (byte)0x30);
+            bRcdData[4] = (byte)ETB;
             ExecuteLDCommand(ref bRcdData, true, (byte)ACK);
         }
 
@@ -299,13 +293,11 @@ namespace DALTEREL
             byte[] bRcdData;
             int iRcdCountWK;
             byte[] bWkData;
-            byte[] tmpBinary8;
-            tmpBinary8 = new byte[4];
-            tmpBinary8[0] = (byte)EOT;
-            tmpBinary8[1] = (byte)SOH;
-            tmpBinary8[2] = 0x54;
-            tmpBinary8[3] = (byte)ETB;
-            bRcdData = tmpBinary8;
+            bRcdData = new byte[4];
+            bRcdData[0] = (byte)EOT;
+            bRcdData[1] = (byte)SOH;
+            bRcdData[2] = 0x54;
+            bRcdData[3] = (byte)ETB;
             // Waits for ETB; the reply is then trimmed of its first and last byte.
             ExecuteLDCommand(ref bRcdData, true, (byte)ETB);
             if (mResultCode == ERR.JALREFEN_SUCCESS)
@@ -324,15 +316,13 @@ namespace DALTEREL
         public void ClearDisplay_A(int i_iFrom, int i_iTo)
         {
             byte[] bRcdData;
-            byte[] tmpBinary10;
-            tmpBinary10 = new byte[6];
-            tmpBinary10[0] = (byte)EOT;
-            tmpBinary10[1] = (byte)SOH;
-            tmpBinary10[2] = 0x43;
-            tmpBinary10[3] = Convert.ToByte(i_iFrom + (byte)0x30);
-            tmpBinary10[4] = Convert.ToByte(i_iTo + (byte)0x30);
-            tmpBinary10[5] = (byte)ETB;
-            bRcdData = tmpBinary10;
+            bRcdData = new byte[6];
+            bRcdData[0] = (byte)EOT;
+            bRcdData[1] = (byte)SOH;
+            bRcdData[2] = 0x43;
+            bRcdData[3] = Convert.ToByte(i_iFrom + (byte)0x30);
+            bRcdData[4] = Convert.ToByte(i_iTo + (byte)0x30);
+            bRcdData[5] = (byte)ETB;
             // 6 is the ACK value, the same end byte as the other framed commands.
             ExecuteLDCommand(ref bRcdData, true, 6);
         }
@@ -340,58 +330,50 @@ namespace DALTEREL
         public void SetCursorPosition_A(int i_iPosition)
         {
             byte[] bRcdData;
-            byte[] tmpBinary12;
-            tmpBinary12 = new byte[5];
-            tmpBinary12[0] = (byte)EOT;
-            tmpBinary12[1] = (byte)SOH;
-            tmpBinary12[2] = 0x50;
-            tmpBinary12[3] = Convert.ToByte(i_iPosition + (byte)0x30);
-            tmpBinary12[4] = (byte)ETB;
-            bRcdData = tmpBinary12;
+            bRcdData = new byte[5];
+            bRcdData[0] = (byte)EOT;
+            bRcdData[1] = (byte)SOH;
+            bRcdData[2] = 0x50;
+            bRcdData[3] = Convert.ToByte(i_iPosition + (byte)0x30);
+            bRcdData[4] = (byte)ETB;
             ExecuteLDCommand(ref bRcdData, true, (byte)ACK);
         }
 
         public void DisplaySavedLayer_A(int i_iLayer, int i_iMode)
         {
             byte[] bRcdData;
-            byte[] tmpBinary13;
-            tmpBinary13 = new byte[6];
-            tmpBinary13[0] = (byte)EOT;
-            tmpBinary13[1] = (byte)SOH;
-            tmpBinary13[2] = 0x44;
-            tmpBinary13[3] = Convert.ToByte(i_iLayer + (byte)0x30);
-            tmpBinary13[4] = Convert.ToByte(i_iMode + (byte)0x30);
-            tmpBinary13[5] = (byte)ETB;
-            bRcdData = tmpBinary13;
+            bRcdData = new byte[6];
+            bRcdData[0] = (byte)EOT;
+            bRcdData[1] = (byte)SOH;
+            bRcdData[2] = 0x44;
+            bRcdData[3] = Convert.ToByte(i_iLayer + (byte)0x30);
+            bRcdData[4] = Convert.ToByte(i_iMode + (byte)0x30);
+            bRcdData[5] = (byte)ETB;
             ExecuteLDCommand(ref bRcdData, true, (byte)ACK);
         }
 
         public void SetCodePage_A(int i_iCodePage)
         {
             byte[] bRcdData;
-            byte[] tmpBinary14;
-            tmpBinary14 = new byte[5];
-            tmpBinary14[0] = (byte)EOT;
-            tmpBinary14[1] = (byte)SOH;
+            bRcdData = new byte[5];
+            bRcdData[0] = (byte)EOT;
+            bRcdData[1] = (byte)SOH;
 
-            tmpBinary14[2] = 0x74;
+            bRcdData[2] = 0x74;
             // Sent as a raw byte, unlike the digit-encoded parameters of the other framed
             // commands.
-            tmpBinary14[3] = Convert.ToByte(i_iCodePage);
-            tmpBinary14[4] = (byte)ETB;
-            bRcdData = tmpBinary14;
+            bRcdData[3] = Convert.ToByte(i_iCodePage);
+            bRcdData[4] = (byte)ETB;
             ExecuteLDCommand(ref bRcdData, true, (byte)ACK);
         }
 
         public void BlinkDisplay_A(int i_iBlinkRate)
         {
             byte[] bRcdData;
-            byte[] tmpBinary16;
-            tmpBinary16 = new byte[3];
-            tmpBinary16[0] = (byte)US;
-            tmpBinary16[1] = 0x45;
-            tmpBinary16[2] = Convert.ToByte(i_iBlinkRate);
-            bRcdData = tmpBinary16;
+            bRcdData = new byte[3];
+            bRcdData[0] = (byte)US;
+            bRcdData[1] = 0x45;
+            bRcdData[2] = Convert.ToByte(i_iBlinkRate);
             ExecuteLDCommand(ref bRcdData, false, 0);
         }
 
@@ -411,11 +393,9 @@ namespace DALTEREL
             int iOffset;
             int iSet;
             int iCmpVal;
-            byte[] tmpBinary18;
-            tmpBinary18 = new byte[2];
-            tmpBinary18[0] = (byte)ESC;
-            tmpBinary18[1] = 0x55;
-            bRcdData = tmpBinary18;
+            bRcdData = new byte[2];
+            bRcdData[0] = (byte)ESC;
+            bRcdData[1] = 0x55;
             bRcdData = (byte[])Utils.CopyArray(bRcdData, new byte[8]);
             bWkData = new byte[40];
             bRcdData[2] = Convert.ToByte(i_iCode);
@@ -459,23 +439,19 @@ namespace DALTEREL
         public void ClearDownloadCharacter_A(int i_iCode)
         {
             byte[] bRcdData;
-            byte[] tmpBinary29;
-            tmpBinary29 = new byte[3];
-            tmpBinary29[0] = (byte)ESC;
-            tmpBinary29[1] = 0x3F;
-            tmpBinary29[2] = Convert.ToByte(i_iCode);
-            bRcdData = tmpBinary29;
+            bRcdData = new byte[3];
+            bRcdData[0] = (byte)ESC;
+            bRcdData[1] = 0x3F;
+            bRcdData[2] = Convert.ToByte(i_iCode);
             ExecuteLDCommand(ref bRcdData, true, (byte)ACK);
         }
 
         public void SetDisplayMode_B(int i_iDisplayMode)
         {
             byte[] bRcdData;
-            byte[] tmpBinary30;
-            tmpBinary30 = new byte[2];
-            tmpBinary30[0] = (byte)US;
-            tmpBinary30[1] = Convert.ToByte(i_iDisplayMode);
-            bRcdData = tmpBinary30;
+            bRcdData = new byte[2];
+            bRcdData[0] = (byte)US;
+            bRcdData[1] = Convert.ToByte(i_iDisplayMode);
             // Because no reply is awaited, the ACK end byte here has no effect.
             ExecuteLDCommand(ref bRcdData, false, (byte)ACK);
         }
@@ -491,224 +467,188 @@ namespace DALTEREL
         public void Initialize_B()
         {
             byte[] bRcdData;
-            byte[] tmpBinary33;
 
-            tmpBinary33 = new byte[2];
-            tmpBinary33[0] = (byte)ESC;
-            tmpBinary33[1] = 0x40;
+            bRcdData = new byte[2];
+            bRcdData[0] = (byte)ESC;
+            bRcdData[1] = 0x40;
 
-            bRcdData = tmpBinary33;
             ExecuteLDCommand(ref bRcdData, false, 0);
         }
 
         public void SetInternationalCharacterSet_B(int i_iCharacterSet)
         {
             byte[] bRcdData;
-            byte[] tmpBinary34;
 
-            tmpBinary34 = new byte[3];
-            tmpBinary34[0] = (byte)ESC;
-            tmpBinary34[1] = 0x52;
+            bRcdData = new byte[3];
+            bRcdData[0] = (byte)ESC;
+            bRcdData[1] = 0x52;
 
-            tmpBinary34[2] = Convert.ToByte(i_iCharacterSet);
+            bRcdData[2] = Convert.ToByte(i_iCharacterSet);
 
-            bRcdData = tmpBinary34;
             ExecuteLDCommand(ref bRcdData, false, 0);
         }
 
         public void CharacterCodeTable_B(int i_iCharacterCodeTable)
         {
             byte[] bRcdData;
-            byte[] tmpBinary35;
             
-            tmpBinary35 = new byte[3];
-            tmpBinary35[0] = (byte)ESC;
+            bRcdData = new byte[3];
+            bRcdData[0] = (byte)ESC;
 
-            tmpBinary35[1] = 0x74;
+            bRcdData[1] = 0x74;
 
-            tmpBinary35[2] = Convert.ToByte(i_iCharacterCodeTable);
-            bRcdData = tmpBinary35;
+            bRcdData[2] = Convert.ToByte(i_iCharacterCodeTable);
             ExecuteLDCommand(ref bRcdData, false, 0);
         }
 
         public void BlinkDisplay_B(int i_iBlinkRate)
         {
             byte[] bRcdData;
-            byte[] tmpBinary36;
             
-            tmpBinary36 = new byte[3];
-            tmpBinary36[0] = (byte)US;
+            bRcdData = new byte[3];
+            bRcdData[0] = (byte)US;
 
-            tmpBinary36[1] = 0x45;
+            bRcdData[1] = 0x45;
 
-            tmpBinary36[2] = Convert.ToByte(i_iBlinkRate);
-            bRcdData = tmpBinary36;
+            bRcdData[2] = Convert.ToByte(i_iBlinkRate);
             ExecuteLDCommand(ref bRcdData, false, 0);
         }
 
         public void ReverseCharacter_B(int i_iReserverCharacter)
         {
             byte[] bRcdData;
-            byte[] tmpBinary37;
 
-            tmpBinary37 = new byte[3];
-            tmpBinary37[0] = (byte)US;
+            bRcdData = new byte[3];
+            bRcdData[0] = (byte)US;
 
-            tmpBinary37[1] = 0x72;
+            bRcdData[1] = 0x72;
 
-            tmpBinary37[2] = Convert.ToByte(i_iReserverCharacter);
-            bRcdData = tmpBinary37;
+            bRcdData[2] = Convert.ToByte(i_iReserverCharacter);
             ExecuteLDCommand(ref bRcdData, false, 0);
         }
 
         public void DisplayCursor_B(int i_iDisplayCursor)
         {
             byte[] bRcdData;
-            byte[] tmpBinary38;
             
-            tmpBinary38 = new byte[3];
-            tmpBinary38[0] = (byte)US;
+            bRcdData = new byte[3];
+            bRcdData[0] = (byte)US;
 
-            tmpBinary38[1] = 0x43;
+            bRcdData[1] = 0x43;
 
-            tmpBinary38[2] = Convert.ToByte(i_iDisplayCursor);
-            bRcdData = tmpBinary38;
+            bRcdData[2] = Convert.ToByte(i_iDisplayCursor);
             ExecuteLDCommand(ref bRcdData, false, 0);
         }
 
         public void SelfTest_B()
         {
             byte[] bRcdData;
-            byte[] tmpBinary39;
             
-            tmpBinary39 = new byte[2];
-            tmpBinary39[0] = (byte)US;
-            tmpBinary39[1] = 0x40;
-            bRcdData = tmpBinary39;
+            bRcdData = new byte[2];
+            bRcdData[0] = (byte)US;
+            bRcdData[1] = 0x40;
             ExecuteLDCommand(ref bRcdData, false, 0);
         }
 
         public void ClearScreen_B()
         {
             byte[] bRcdData;
-            byte[] tmpBinary40;
-            tmpBinary40 = new byte[1];
-            tmpBinary40[0] = 0xC;
-            bRcdData = tmpBinary40;
+            bRcdData = new byte[1];
+            bRcdData[0] = 0xC;
             ExecuteLDCommand(ref bRcdData, false, 0);
         }
 
         public void ClearCursorLine_B()
         {
             byte[] bRcdData;
-            byte[] tmpBinary41;
-            tmpBinary41 = new byte[1];
-            tmpBinary41[0] = 24;
-            bRcdData = tmpBinary41;
+            bRcdData = new byte[1];
+            bRcdData[0] = 24;
             ExecuteLDCommand(ref bRcdData, false, 0);
         }
 
         public void MoveCursorUp_B()
         {
             byte[] bRcdData;
-            byte[] tmpBinary42;
             
-            tmpBinary42 = new byte[2];
-            tmpBinary42[0] = (byte)US;
-            tmpBinary42[1] = 10;
-            bRcdData = tmpBinary42;
+            bRcdData = new byte[2];
+            bRcdData[0] = (byte)US;
+            bRcdData[1] = 10;
             ExecuteLDCommand(ref bRcdData, false, 0);
         }
 
         public void MoveCursorDown_B()
         {
             byte[] bRcdData;
-            byte[] tmpBinary43;
-            tmpBinary43 = new byte[1];
-            tmpBinary43[0] = 10;
-            bRcdData = tmpBinary43;
+            bRcdData = new byte[1];
+            bRcdData[0] = 10;
             ExecuteLDCommand(ref bRcdData, false, 0);
         }
 
         public void MoveCursorLeft_B()
         {
             byte[] bRcdData;
-            byte[] tmpBinary44;
-            tmpBinary44 = new byte[1];
-            tmpBinary44[0] = 8;
-            bRcdData = tmpBinary44;
+            bRcdData = new byte[1];
+            bRcdData[0] = 8;
             ExecuteLDCommand(ref bRcdData, false, 0);
         }
 
         public void MoveCursorRight_B()
         {
             byte[] bRcdData;
-            byte[] tmpBinary45;
-            tmpBinary45 = new byte[1];
-            tmpBinary45[0] = 9;
-            bRcdData = tmpBinary45;
+            bRcdData = new byte[1];
+            bRcdData[0] = 9;
             ExecuteLDCommand(ref bRcdData, false, 0);
         }
 
         public void MoveCursorHome_B()
         {
             byte[] bRcdData;
-            byte[] tmpBinary46;
-            tmpBinary46 = new byte[1];
-            tmpBinary46[0] = 11;
-            bRcdData = tmpBinary46;
+            bRcdData = new byte[1];
+            bRcdData[0] = 11;
             ExecuteLDCommand(ref bRcdData, false, 0);
         }
 
         public void MoveCursorToLeftSide_B()
         {
             byte[] bRcdData;
-            byte[] tmpBinary47;
-            tmpBinary47 = new byte[1];
-            tmpBinary47[0] = 13;
-            bRcdData = tmpBinary47;
+            bRcdData = new byte[1];
+            bRcdData[0] = 13;
             ExecuteLDCommand(ref bRcdData, false, 0);
         }
 
         public void MoveCursorToButtonSide_B()
         {
             byte[] bRcdData;
-            byte[] tmpBinary48;
             
-            tmpBinary48 = new byte[2];
-            tmpBinary48[0] = (byte)US;
-            tmpBinary48[1] = 66;
-            bRcdData = tmpBinary48;
+            bRcdData = new byte[2];
+            bRcdData[0] = (byte)US;
+            bRcdData[1] = 66;
             ExecuteLDCommand(ref bRcdData, false, 0);
         }
 
         public void MoveCursorToRightSide_B()
         {
             byte[] bRcdData;
-            byte[] tmpBinary49;
 
-            tmpBinary49 = new byte[2];
-            tmpBinary49[0] = (byte)US;
+            bRcdData = new byte[2];
+            bRcdData[0] = (byte)US;
 
-            tmpBinary49[1] = 13;
-            bRcdData = tmpBinary49;
+            bRcdData[1] = 13;
             ExecuteLDCommand(ref bRcdData, false, 0);
         }
 
         public void SetCursorPosition_B(int i_iRow, int i_iColumn)
         {
             byte[] bRcdData;
-            byte[] tmpBinary50;
             
-            tmpBinary50 = new byte[4];
-            tmpBinary50[0] = (byte)US;
+            bRcdData = new byte[4];
+            bRcdData[0] = (byte)US;
             
-            tmpBinary50[1] = 0x24;
+            bRcdData[1] = 0x24;
             
             // Column is sent before row, the reverse of the parameter order.
-            tmpBinary50[2] = Convert.ToByte(i_iColumn);
-            tmpBinary50[3] = Convert.ToByte(i_iRow);
-            bRcdData = tmpBinary50;
+            bRcdData[2] = Convert.ToByte(i_iColumn);
+            bRcdData[3] = Convert.ToByte(i_iRow);
             ExecuteLDCommand(ref bRcdData, false, 0);
         }
     }
