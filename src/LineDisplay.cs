@@ -54,14 +54,11 @@ namespace DALTEREL
         /// </summary>
         private void OpenCOMM()
         {
-            Exception exc;
-
-            var sp = mSP;
-            sp.PortName = mPortName;
-            sp.BaudRate = 19200;
-            sp.DataBits = 8;
-            sp.Parity = Parity.None;
-            sp.StopBits = StopBits.One;
+            mSP.PortName = mPortName;
+            mSP.BaudRate = 19200;
+            mSP.DataBits = 8;
+            mSP.Parity = Parity.None;
+            mSP.StopBits = StopBits.One;
 
             try
             {
@@ -71,8 +68,7 @@ namespace DALTEREL
             }
             catch (Exception ex)
             {
-                exc = ex;
-                Interaction.MsgBox(exc.ToString(), MsgBoxStyle.OkOnly);
+                Interaction.MsgBox(ex.ToString(), MsgBoxStyle.OkOnly);
                 mPortOpen = false;
                 mResultCode = ERR.JALREFEN_ERR_PORT_OPEN_FAILED;
             }
