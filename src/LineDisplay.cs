@@ -143,7 +143,7 @@ namespace DALTEREL
                     iRcdCount = 0;
                     while (true)
                     {
-                        Thread.Sleep(20);
+                        Thread.Sleep(iWaitCount);
                         iRcd = mSP.BytesToRead;
 
                         if (iRcd > 0)
@@ -319,8 +319,7 @@ namespace DALTEREL
             bRcdData[3] = Convert.ToByte(i_iFrom + (byte)0x30);
             bRcdData[4] = Convert.ToByte(i_iTo + (byte)0x30);
             bRcdData[5] = (byte)ETB;
-            // 6 is the ACK value, the same end byte as the other framed commands.
-            ExecuteLDCommand(ref bRcdData, true, 6);
+            ExecuteLDCommand(ref bRcdData, true, (byte)ACK);
         }
 
         public void SetCursorPosition_A(int i_iPosition)
