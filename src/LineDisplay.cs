@@ -509,7 +509,7 @@ namespace DALTEREL
             ExecuteLDCommand(ref bRcdData, false, 0);
         }
 
-        public void ReverseCharacter_B(int i_iReserverCharacter)
+        public void ReverseCharacter_B(int i_iReverseCharacter)
         {
             byte[] bRcdData;
 
@@ -518,7 +518,7 @@ namespace DALTEREL
 
             bRcdData[1] = 0x72;
 
-            bRcdData[2] = Convert.ToByte(i_iReserverCharacter);
+            bRcdData[2] = Convert.ToByte(i_iReverseCharacter);
             ExecuteLDCommand(ref bRcdData, false, 0);
         }
 
