@@ -151,7 +151,7 @@ namespace DALTEREL
                             iRcdCount += iRcd;
                             // Grows the buffer to the total so far, keeping earlier bytes, so each
                             // read appends at iOffset.
-                            bBuf = (byte[])Utils.CopyArray(bBuf, new byte[iRcdCount - 1 + 1]);
+                            bBuf = (byte[])Utils.CopyArray(bBuf, new byte[iRcdCount]);
                             mSP.Read(bBuf, iOffset, iRcd);
                             iOffset = iRcdCount;
                         }
